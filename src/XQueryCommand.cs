@@ -117,13 +117,13 @@ namespace Zalrivex.Xml.XQuery
                 xquery.Append(String.Format("for {0} in {1}", _forname, _for));
 
             if (_where != String.Empty)
-                xquery.Append(String.Format("where {0}", _where));
+                xquery.Append(String.Format(" where {0}", _where));
 
             if (_orderby != String.Empty)
-                xquery.Append(String.Format("order by {0}", _orderby));
+                xquery.Append(String.Format(" order by {0}", _orderby));
 
             if (_return != String.Empty)
-                xquery.Append(String.Format("return {0}", _return));
+                xquery.Append(String.Format(" return {0}", _return));
 
             return xquery.ToString();
         }
@@ -212,12 +212,16 @@ namespace Zalrivex.Xml.XQuery
         {
             _xpath = xPath;
             _theNodes = xmlFragment.InnerXml;
+            _location = InsertLocation.Unknown;
+            _sibling = InsertSibling.Into;
         }
 
         public InsertNodesXQueryCommand(String xPath, String theNodes)
         {
             _xpath = xPath;
             _theNodes = theNodes;
+            _location = InsertLocation.Unknown;
+            _sibling = InsertSibling.Into;
         }
 
         public String TheNodes
@@ -417,7 +421,7 @@ namespace Zalrivex.Xml.XQuery
         {
             StringBuilder xquery = new StringBuilder();
 
-            xquery.Append(String.Format("replace value of ({0})[1]", _xpath));
+            xquery.Append(String.Format("replace value of ({0})[1]/@{1}", _xpath, _attribute));
             xquery.Append(String.Format(" with \"{0}\"", EscapeStringLiteral(_value)));
 
 

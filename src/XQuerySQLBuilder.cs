@@ -21,7 +21,7 @@ namespace Zalrivex.Xml.XQuery
 
             Type obj = xqCommand.GetType();
 
-            if (obj == typeof(SelectXQueryCommand)) {
+            if (obj == typeof(SelectXQueryCommand) || obj == typeof(FLOWRXQueryCommand)) {
 
                 xqlCommand.Append(String.Format("SELECT "));
                 xqlCommand.Append(String.Format("{0}.query( '{1}' ) ", theTable.ColumnName, EscapeQuotes(xqCommand.Command())));

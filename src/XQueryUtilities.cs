@@ -188,7 +188,7 @@ namespace Zalrivex.Xml.XQuery
                         {
                             // Add the parent and child on a match, pull 1 up in the document tree
                             // for correct xpath expression
-                            result = xparray[idx - 1] + "/" + xparray[idx];
+                            result = xparray[idx - 1] + "/" + xparray[idx] + "/";
                         }
                         else
                         {

@@ -28,7 +28,8 @@ namespace Zalrivex.Xml.XQuery
 
         public void Close()
         {
-            throw new System.NotImplementedException();
+            xmlrdr.Close();
+            isClosed = true;
         }
 
         public DataTable GetSchemaTable()
@@ -38,12 +39,24 @@ namespace Zalrivex.Xml.XQuery
 
         public bool NextResult()
         {
-            throw new System.NotImplementedException();
+            return false;
         }
 
         public bool Read()
         {
-            throw new System.NotImplementedException();
+            // The next element is the record, its attributes are the fields
+            while (xmlrdr.Read())
+            {
+                if (xmlrdr.NodeType == XmlNodeType.Element)
+                {
+                    depth = xmlrdr.Depth;
+                    fieldCount = xmlrdr.AttributeCount;
+                    return true;
+                }
+            }
+
+            fieldCount = 0;
+            return false;
         }
 
         public int Depth
@@ -72,47 +85,60 @@ namespace Zalrivex.Xml.XQuery
 
         public void Dispose()
         {
-            throw new System.NotImplementedException();
+            Close();
         }
 
         public String GetName(int i)
         {
-            throw new System.NotImplementedException();
+            xmlrdr.MoveToAttribute(i);
+            String name = xmlrdr.Name;
+            xmlrdr.MoveToElement();
+            return name;
         }
 
         public String GetDataTypeName(int i)
         {
-            throw new System.NotImplementedException();
+            return typeof(String).Name;
         }
 
         public Type GetFieldType(int i)
         {
-            throw new System.NotImplementedException();
+            return typeof(String);
         }
 
         public object GetValue(int i)
         {
-            throw new System.NotImplementedException();
+            return GetString(i);
         }
 
         public int GetValues(object[] values)
         {
-            throw new System.NotImplementedException();
+            int count = Math.Min(values.Length, fieldCount);
+            for (int i = 0; i < count; i++)
+            {
+                values[i] = GetValue(i);
+            }
+            return count;
         }
 
         public int GetOrdinal(String name)
         {
-            throw new System.NotImplementedException();
+            for (int i = 0; i < fieldCount; i++)
+            {
+                if (GetName(i) == name)
+                    return i;
+            }
+            throw new IndexOutOfRangeException(String.Format("No attribute named {0}", name));
         }
 
         public bool GetBoolean(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToBoolean(GetString(i));
         }
 
         public byte GetByte(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToByte(GetString(i));
         }
 
         public long GetBytes(int i, long fieldOffset, byte[] buffer, int bufferoffset, int length)
@@ -122,7 +148,7 @@ namespace Zalrivex.Xml.XQuery
 
         public char GetChar(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToChar(GetString(i));
         }
 
         public long GetChars(int i, long fieldoffset, char[] buffer, int bufferoffset, int length)
@@ -132,47 +158,47 @@ namespace Zalrivex.Xml.XQuery
 
         public Guid GetGuid(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToGuid(GetString(i));
         }
 
         public Int16 GetInt16(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToInt16(GetString(i));
         }
 
         public Int32 GetInt32(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToInt32(GetString(i));
         }
 
         public Int64 GetInt64(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToInt64(GetString(i));
         }
 
         public float GetFloat(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToSingle(GetString(i));
         }
 
         public double GetDouble(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToDouble(GetString(i));
         }
 
         public String GetString(int i)
         {
-            throw new System.NotImplementedException();
+            return xmlrdr.GetAttribute(i);
         }
 
         public Decimal GetDecimal(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToDecimal(GetString(i));
         }
 
         public DateTime GetDateTime(int i)
         {
-            throw new System.NotImplementedException();
+            return XmlConvert.ToDateTime(GetString(i), XmlDateTimeSerializationMode.RoundtripKind);
         }
 
         public IDataReader GetData(int i)
@@ -182,7 +208,7 @@ namespace Zalrivex.Xml.XQuery
 
         public bool IsDBNull(int i)
         {
-            throw new System.NotImplementedException();
+            return false;
         }
 
         public int FieldCount
@@ -197,7 +223,7 @@ namespace Zalrivex.Xml.XQuery
         {
             get
             {
-                throw new System.NotImplementedException();
+                return GetValue(i);
             }
         }
 
@@ -205,7 +231,7 @@ namespace Zalrivex.Xml.XQuery
         {
             get
             {
-                throw new System.NotImplementedException();
+                return GetValue(GetOrdinal(name));
             }
         }
     }
