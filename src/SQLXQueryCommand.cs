@@ -124,10 +124,13 @@ namespace Zalrivex.Xml.XQuery
                     connection.Open();
 
                 // Execute and get a SQL Data Reader in return (only 1 row expected, Xml document...)
-                SqlDataReader rdr = comm.ExecuteReader();
-                rdr.Read();
-                XmlReader xmlrdr = rdr.GetSqlXml(0).CreateReader();
-                return new XmlDataReader(xmlrdr);
+                // closed once its Xml is read, so the connection is free for the next command
+                using (SqlDataReader rdr = comm.ExecuteReader())
+                {
+                    rdr.Read();
+                    XmlReader xmlrdr = rdr.GetSqlXml(0).CreateReader();
+                    return new XmlDataReader(xmlrdr);
+                }
             }
             catch (Exception e)
             {

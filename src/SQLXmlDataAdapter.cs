@@ -102,7 +102,7 @@ namespace Zalrivex.Xml.XQuery
         internal XmlReader GetXmlReader()
         {
             // Create a SqlCommand with the 'CommandText' and the connection in 'Connection'
-            using (_selectCommand.Connection)
+            try
             {
 
                 SqlCommand comm = new SqlCommand(_selectCommand.CommandText, (SqlConnection) _selectCommand.Connection);
@@ -122,6 +122,11 @@ namespace Zalrivex.Xml.XQuery
                     return xmlrdr;
 
                 }
+            }
+            finally
+            {
+                // Close, not dispose, so the caller's connection can be opened again
+                _selectCommand.Connection.Close();
             }
 
 

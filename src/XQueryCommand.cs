@@ -375,7 +375,7 @@ namespace Zalrivex.Xml.XQuery
                 case InsertLocation.Last:
                     return String.Format(" as last into ");
                 default:
-                    return "";
+                    return String.Format(" into ");
             }
         }
     }

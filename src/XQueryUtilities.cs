@@ -34,7 +34,8 @@ namespace Zalrivex.Xml.XQuery
         {
             int rows = 0;
             String missingPath = GetMissingPath(xpath, sqlTable, sqlConnection);
-            String existingPath = xpath.Substring(0, xpath.Length - missingPath.Length);
+            // A path with no leading slash is one shorter than its missing part when all of it is missing
+            String existingPath = xpath.Substring(0, Math.Max(0, xpath.Length - missingPath.Length));
 
             // Handles the case when the xpath exists in the document....
             if (existingPath.Length == 0)
@@ -42,7 +43,13 @@ namespace Zalrivex.Xml.XQuery
 
             String nodesToInsert = "";
 
-            if (missingPath.Length > 0)
+            if (missingPath.StartsWith("@"))
+            {
+                // Only the attribute is missing: add it to the existing element
+                InsertAttributeXQueryCommand insertAttributeCommand = new InsertAttributeXQueryCommand(existingPath, missingPath.Trim('@', '/'));
+                rows = new SQLXQueryCommand(insertAttributeCommand, sqlTable, sqlConnection).ExecuteNonQuery();
+            }
+            else if (missingPath.Length > 0)
             {
                  nodesToInsert = GetNodeTextFromXPath(missingPath); 
             }
@@ -108,10 +115,11 @@ namespace Zalrivex.Xml.XQuery
                             String attrib = xparray[i].Substring(attribStart + 1);
                             attrib = attrib.Substring(0, attrib.IndexOf("]"));
                             int attribpos = attrib.IndexOf("=");
-                            String attribName = attrib.Substring(1, attribpos - 1);
+                            String attribName = attrib.Substring(0, Math.Max(attribpos, 0)).TrimStart('@');
                             String attribValue = attrib.Substring(attribpos + 1);
                             String attribElement = xparray[i].Substring(0, attribStart);
-                            String attribtext = String.Format("{0}={1}", attribName, attribValue);
+                            // A predicate with no '=' (a position or a test) adds no attribute
+                            String attribtext = attribpos > 0 ? String.Format("{0}={1}", attribName, attribValue) : "";
                             NodeText = String.Format("<{0} {1} {2}>", attribElement, attribtext, attribText);
                             NodeText_Close = String.Format("</{0}>", attribElement);
 
@@ -131,10 +139,10 @@ namespace Zalrivex.Xml.XQuery
                             String attrib = xparray[i].Substring(attribStart + 1);
                             attrib = attrib.Substring(0, attrib.IndexOf("]"));
                             int attribpos = attrib.IndexOf("=");
-                            String attribName = attrib.Substring(1, attribpos - 1);
+                            String attribName = attrib.Substring(0, Math.Max(attribpos, 0)).TrimStart('@');
                             String attribValue = attrib.Substring(attribpos + 1);
                             String attribElement = xparray[i].Substring(0, attribStart);
-                            attribText = String.Format("{0}={1}", attribName, attribValue);
+                            attribText = attribpos > 0 ? String.Format("{0}={1}", attribName, attribValue) : "";
                             NodeText = String.Format("<{0} {1}>", attribElement, attribText);
                             NodeText_Close = String.Format("</{0}>", attribElement);
                         }
@@ -186,9 +194,8 @@ namespace Zalrivex.Xml.XQuery
                     {
                         if (idx == upperBound && xparray[idx].StartsWith("@"))
                         {
-                            // Add the parent and child on a match, pull 1 up in the document tree
-                            // for correct xpath expression
-                            result = xparray[idx - 1] + "/" + xparray[idx] + "/";
+                            // Only the attribute is missing, its parent element exists
+                            result = xparray[idx] + "/";
                         }
                         else
                         {

@@ -120,17 +120,23 @@ namespace Zalrivex.Xml.XQuery.Tests
             Assert.True(Exists("/books/shelf/row"));
             Assert.Equal(1, XQueryUtilities.CreateNodesFromXPath("/books/book/@isbn", _books, connection));
             Assert.True(Exists("/books/book/@isbn"));
+            Assert.False(Exists("/books/book[4]"));
             Assert.Equal(0, XQueryUtilities.CreateNodesFromXPath("/books/book/title", _books, connection));
+            Assert.Equal(1, XQueryUtilities.CreateNodesFromXPath("/books/box[1]", _books, connection));
+            Assert.True(Exists("/books/box[1]"));
+            _books.ID = 7;
+            Assert.Equal(0, XQueryUtilities.CreateNodesFromXPath("shelf/row", _books, connection));
         }
 
         [Fact]
         public void FillAndFillSchemaGiveTheBooks()
         {
             DataSet filled = new DataSet();
+            SQLXmlDataAdapter adapter = Adapter();
 
-            Assert.Equal(6, Adapter().Fill(filled));
+            Assert.Equal(6, adapter.Fill(filled));
             Assert.Equal("A Life in Letters", filled.Tables["book"].Rows[1]["title"]);
-            Assert.Contains(Adapter().FillSchema(new DataSet(), SchemaType.Source), table => table.TableName == "book" && table.Columns.Contains("price"));
+            Assert.Contains(adapter.FillSchema(new DataSet(), SchemaType.Source), table => table.TableName == "book" && table.Columns.Contains("price"));
         }
 
         private SQLXmlDataAdapter Adapter()
@@ -141,7 +147,8 @@ namespace Zalrivex.Xml.XQuery.Tests
         [Fact]
         public void ExecuteReaderReadsTheElementsAttributes()
         {
-            IDataReader reader = new SQLXQueryCommand(new SelectXQueryCommand("/books/book[@id<3]/edition"), _books, Connect()).ExecuteReader();
+            SqlConnection connection = Connect();
+            IDataReader reader = new SQLXQueryCommand(new SelectXQueryCommand("/books/book[@id<3]/edition"), _books, connection).ExecuteReader();
 
             Assert.True(reader.Read());
             Assert.Equal("number", reader.GetName(0));
@@ -150,6 +157,7 @@ namespace Zalrivex.Xml.XQuery.Tests
             Assert.True(reader.Read());
             Assert.Equal("1998", reader["year"]);
             Assert.False(reader.Read());
+            Assert.True(XQueryUtilities.DoesXPathExist("/books", _books, connection));
         }
 
         [Fact]

@@ -14,6 +14,9 @@ namespace Zalrivex.Xml.XQuery.Tests
             InsertNodesXQueryCommand insert = new InsertNodesXQueryCommand("/books");
             insert.TheNodes = "<book/>";
             insert.Location = InsertLocation.First;
+            InsertAttributeXQueryCommand insertAttribute = new InsertAttributeXQueryCommand();
+            insertAttribute.TheName = "lang";
+            insertAttribute.TheValue = "en";
 
             Assert.Equal("/books/book", new SelectXQueryCommand("/books/book").Command());
             Assert.Equal("//book[@id=1]", new ExistsXQueryCommand("//book[@id=1]").Command());
@@ -21,6 +24,7 @@ namespace Zalrivex.Xml.XQuery.Tests
             Assert.Equal("insert <book/> as first  into  (/books)[1]", insert.Command());
             Assert.Equal("insert attribute cat {\"a\"\"&amp;b\"}  as first into  (//book)[1]",
                 new InsertAttributeXQueryCommand("//book", "cat", "a\"&b").Command());
+            Assert.Equal("insert attribute lang {\"en\"}  into  (/)[1]", insertAttribute.Command());
         }
 
         [Fact]
