@@ -160,7 +160,7 @@ namespace Zalrivex.Xml.XQuery
                 if (connection.State != ConnectionState.Open)
                     connection.Open();
 
-                return (object) comm.ExecuteScalar();
+                return comm.ExecuteScalar();
             }
             catch (Exception e)
             {

@@ -69,7 +69,6 @@ namespace Zalrivex.Xml.XQuery
 
             dataSet.ReadXml(GetXmlReader());
 
-            System.Collections.IEnumerator tblenum = dataSet.Tables.GetEnumerator();
             DataTable[] ret = new System.Data.DataTable[dataSet.Tables.Count];
             for (int i = 0; i < dataSet.Tables.Count; i++)
             {

@@ -62,8 +62,7 @@ namespace Zalrivex.Xml.XQuery
                 insertNodesCommand.TheNodes = nodesToInsert;
                 // Get the SQLXQueryCommand to do the work of Inserting Nodes against the SQL Server Instance
                 SQLXQueryCommand xmlCheck = new SQLXQueryCommand(insertNodesCommand, sqlTable, sqlConnection);
-                int theResult = xmlCheck.ExecuteNonQuery();
-                rows = theResult;
+                rows = xmlCheck.ExecuteNonQuery();
             }
 
             return rows;
