@@ -19,9 +19,9 @@ namespace Zalrivex.Xml.XQuery
         {
             StringBuilder xqlCommand = new StringBuilder();
 
-            Type obj = xqCommand.GetType();
+            Type commandType = xqCommand.GetType();
 
-            if (obj == typeof(SelectXQueryCommand) || obj == typeof(FLOWRXQueryCommand)) {
+            if (commandType == typeof(SelectXQueryCommand) || commandType == typeof(FLOWRXQueryCommand)) {
 
                 xqlCommand.Append(String.Format("SELECT "));
                 xqlCommand.Append(String.Format("{0}.query( '{1}' ) ", theTable.ColumnName, EscapeQuotes(xqCommand.Command())));
@@ -36,7 +36,7 @@ namespace Zalrivex.Xml.XQuery
                 return xqlCommand.ToString();
             }
 
-            if (obj == typeof(ExistsXQueryCommand))
+            if (commandType == typeof(ExistsXQueryCommand))
             {
                 xqlCommand.Append(String.Format("SELECT "));
                 xqlCommand.Append(String.Format("{0}.exist( '{1}' ) ", theTable.ColumnName, EscapeQuotes(xqCommand.Command())));
@@ -51,11 +51,11 @@ namespace Zalrivex.Xml.XQuery
                 return xqlCommand.ToString();
             }
 
-            if (obj == typeof(InsertNodesXQueryCommand) ||
-                obj == typeof(InsertAttributeXQueryCommand) ||
-                obj == typeof(DeleteXQueryCommand) ||
-                obj == typeof(UpdateAttributeXQueryCommand) ||
-                obj == typeof(UpdateElementXQueryCommand))
+            if (commandType == typeof(InsertNodesXQueryCommand) ||
+                commandType == typeof(InsertAttributeXQueryCommand) ||
+                commandType == typeof(DeleteXQueryCommand) ||
+                commandType == typeof(UpdateAttributeXQueryCommand) ||
+                commandType == typeof(UpdateElementXQueryCommand))
             {
 
                 xqlCommand.Append(String.Format("UPDATE {0} ", theTable.TableName));

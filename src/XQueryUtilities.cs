@@ -61,8 +61,8 @@ namespace Zalrivex.Xml.XQuery
                 InsertNodesXQueryCommand insertNodesCommand = new InsertNodesXQueryCommand(existingPath);
                 insertNodesCommand.TheNodes = nodesToInsert;
                 // Get the SQLXQueryCommand to do the work of Inserting Nodes against the SQL Server Instance
-                SQLXQueryCommand xmlCheck = new SQLXQueryCommand(insertNodesCommand, sqlTable, sqlConnection);
-                rows = xmlCheck.ExecuteNonQuery();
+                SQLXQueryCommand xmlInsert = new SQLXQueryCommand(insertNodesCommand, sqlTable, sqlConnection);
+                rows = xmlInsert.ExecuteNonQuery();
             }
 
             return rows;
@@ -118,8 +118,8 @@ namespace Zalrivex.Xml.XQuery
                             String attribValue = attrib.Substring(attribpos + 1);
                             String attribElement = xparray[i].Substring(0, attribStart);
                             // A predicate with no '=' (a position or a test) adds no attribute
-                            String attribtext = attribpos > 0 ? String.Format("{0}={1}", attribName, attribValue) : "";
-                            NodeText = String.Format("<{0} {1} {2}>", attribElement, attribtext, attribText);
+                            String filterText = attribpos > 0 ? String.Format("{0}={1}", attribName, attribValue) : "";
+                            NodeText = String.Format("<{0} {1} {2}>", attribElement, filterText, attribText);
                             NodeText_Close = String.Format("</{0}>", attribElement);
 
                         }
